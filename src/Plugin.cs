@@ -90,7 +90,7 @@ namespace CloverPitAllInOne
                 }
                 // Reverts both the core patches from Awake and anything else patched under this
                 // Harmony ID.
-                _harmony?.UnpatchSelf();
+                _harmony?.UnpatchAll(_harmony.Id);
                 enabled = false;
                 return;
             }

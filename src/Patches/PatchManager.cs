@@ -144,7 +144,6 @@ namespace CloverPitAllInOne.Patches
                 typeof(SlotUltraFastPatches.NoMoreSpinsCoroutineFastForwardPatch),
                 typeof(SlotUltraFastPatches.SymbolReplacementFastForwardPatch),
                 typeof(SlotUltraFastPatches.SpinWinTextFastForwardPatch),
-                typeof(SlotUltraFastPatches.HideSlotScoreTextPatch),
                 typeof(SlotUltraFastPatches.HideSpinWinBannerPatch),
                 typeof(SlotUltraFastPatches.HideSpecialPatternIconPatch),
                 typeof(SlotUltraFastPatches.HideScoreSquarePatch),
@@ -278,7 +277,7 @@ namespace CloverPitAllInOne.Patches
 
                 try
                 {
-                    harmony.PatchAll(patchType);
+                    harmony.CreateClassProcessor(patchType).Patch();
                     patchedAny = true;
                 }
                 catch (Exception ex)
