@@ -1,6 +1,7 @@
 // The start: does the chainloader's and Unity's part for the plug-in and no more. It sets up a
 // game scene from the stand-ins, adds Plugin to a GameObject, calls Awake and Start, then runs
-// frames (Update, coroutines, OnGUI) with scripted keys and clicks by label.
+// frames (Update, coroutines, OnGUI and the windows it registers) with scripted keys, mouse drags
+// and clicks by label.
 using System;
 using System.IO;
 using System.Linq;
@@ -55,6 +56,7 @@ public static class Host
         IMGUIHost.PendingClick = click;
         IMGUIHost.ClickHandled = false;
         Gui(EventType.Layout);
+        if (key != KeyCode.None) Gui(EventType.KeyDown, key: key);
         if (click != null) Gui(EventType.MouseUp);
         IMGUIHost.PendingClick = null;
         IMGUIHost.Drawn.Clear();
@@ -64,12 +66,21 @@ public static class Host
     public static void Press(KeyCode key) => Frame(key);
     public static bool Click(string label) { Frame(click: label); return IMGUIHost.ClickHandled; }
 
+    /// <summary>A mouse drag from a point on the screen by an offset, then the mouse-up, then a frame.</summary>
+    public static void Drag(Vector2 from, Vector2 by)
+    {
+        Gui(EventType.MouseDrag, from, by);
+        Gui(EventType.MouseUp, from + by);
+        Frame();
+    }
+
     public static string Screen() => string.Join(Environment.NewLine, IMGUIHost.Drawn.Select(d => "  " + d));
 
-    private static void Gui(EventType type)
+    private static void Gui(EventType type, Vector2 at = default, Vector2 delta = default, KeyCode key = KeyCode.None)
     {
-        Event.current = new Event { type = type };
+        Event.current = new Event { type = type, mousePosition = at, delta = delta, keyCode = key };
         Each("OnGUI");
+        IMGUIHost.RunWindows();
     }
 
     private static void Each(string message)

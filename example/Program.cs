@@ -24,5 +24,7 @@ Host.Press(KeyCode.F3);
 Console.WriteLine($"== F3 repay: coins {GameplayData.CoinsGet()}, deposit {GameplayData.DepositGet()}");
 Host.Press(KeyCode.F3);
 Console.WriteLine($"== F3 again: coins {GameplayData.CoinsGet()}, deposit {GameplayData.DepositGet()}");
+new Steamworks.Data.Leaderboard().SubmitScoreAsync(1000);
+Console.WriteLine("== Steam leaderboard submit: scores sent " + Steamworks.Data.Leaderboard.SentScores.Count);
 for (int i = 0; i < 5; i++) Host.Frame();
 Show("final frame");

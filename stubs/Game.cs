@@ -114,6 +114,7 @@ public class SlotMachineScript : MonoBehaviour
     public int galaxyLevel, sparksRepeat, leverSparks, specialPatterns, spinsFinished;
     public BigInteger burningCoins;
     public string winText = "";
+    public readonly List<string> floatingScores = new List<string>();
     public readonly bool[] scoreSquares = new bool[5];
 
     private void Awake() => instance = this;
@@ -157,7 +158,7 @@ public class SlotMachineScript : MonoBehaviour
         JackpotGalaxySetLevel((int)(win % 8));
         AllArroundSparksSet(1);
         ScoreSquareEnableSet(0, win > 0);
-        if (win > 0) { SpinWinSetText(win.ToStringSmart()); ShowSpecialPatternImage(); Spawn.FromPool("Effect Coins", transform.position); }
+        if (win > 0) { ShowSymbolScoreText(win); SpinWinSetText(win.ToStringSmart()); ShowSpecialPatternImage(); Spawn.FromPool("Effect Coins", transform.position); }
         spinsFinished++;
         state = State.Idle;
         if (GameplayData.SpinsLeftGet() <= 0) { autoSpinning = false; StartCoroutine(NoMoreSpinsCoroutine()); }
@@ -177,6 +178,10 @@ public class SlotMachineScript : MonoBehaviour
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void SpinWinSetText(string text) { winText = text; StartCoroutine(_SpinWinTextCoroutine()); }
+
+    /// <summary>The floating score number over a scoring symbol; records what it shows.</summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void ShowSymbolScoreText(BigInteger score) => floatingScores.Add(score.ToStringSmart());
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void ShowSpecialPatternImage() => specialPatterns++;

@@ -1,7 +1,8 @@
 // Stand-in for the game's own engine layer (namespace Panik): the platform API with its leaderboard
-// and achievement calls, Steam's upload coroutine, sound, flash screen, pooled spawns, the input
-// layer (Controls), tick state, persistent data and save paths. Only the members the plug-in calls,
-// with plain bodies that keep state a host or test can read.
+// and achievement calls, Steam's upload coroutine (sending through Steamworks.Data.Leaderboard),
+// sound, flash screen, pooled spawns, the input layer (Controls), tick state, persistent data and
+// save paths. Only the members the plug-in calls, with plain bodies that keep state a host or test
+// can read.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -43,7 +44,8 @@ namespace Panik
         public static IEnumerator Leaderboards_UploadPlayerScore()
         {
             yield return null;
-            PlatformAPI.ScoreUploads++;
+            BigInteger score = PlatformAPI.UploadedHighscores.Count > 0 ? PlatformAPI.UploadedHighscores[^1] : BigInteger.Zero;
+            new Steamworks.Data.Leaderboard().SubmitScoreAsync((int)BigInteger.Min(score, int.MaxValue));
         }
     }
 

@@ -1,7 +1,9 @@
 // Stand-in for Unity's immediate-mode GUI (GUI, GUILayout, GUIStyle, GUIContent, Event, ...). It
 // draws nothing: in a Repaint pass it records each label, button, toggle and box with its text, and
 // in a MouseUp pass it reports a click on the first button or toggle whose text matches the label a
-// host asked to click (IMGUIHost). Layout is not computed; rects are zero.
+// host asked to click (IMGUIHost). Window functions run after the OnGUI pass that registered them,
+// with the event as it stood at GUI.Window, and GUI.DragWindow moves a window on a MouseDrag.
+// Layout is not computed; other rects are zero.
 using System;
 using System.Collections.Generic;
 
@@ -37,6 +39,44 @@ namespace UnityEngine
             return match;
         }
 
+        private sealed class Window { public int Id; public Rect Rect; public GUI.WindowFunction Func; public Event Event; }
+        private static readonly List<Window> Registered = new List<Window>();
+        private static readonly Dictionary<int, Rect> Moved = new Dictionary<int, Rect>();
+        private static Window running;
+
+        internal static Rect Register(int id, Rect rect, GUI.WindowFunction func)
+        {
+            if (Moved.Remove(id, out Rect moved)) rect = moved;
+            Event e = Event.current ?? new Event();
+            // The window sees the event in its own coordinates, as it stood when it was registered.
+            Registered.Add(new Window { Id = id, Rect = rect, Func = func, Event = new Event { type = e.type, button = e.button, keyCode = e.keyCode, delta = e.delta,
+                mousePosition = new Vector2(e.mousePosition.x - rect.x, e.mousePosition.y - rect.y) } });
+            return rect;
+        }
+
+        /// <summary>Runs the window functions registered in the OnGUI pass that just ended.</summary>
+        public static void RunWindows()
+        {
+            var windows = Registered.ToArray();
+            Registered.Clear();
+            foreach (var w in windows)
+            {
+                Event.current = w.Event;
+                running = w;
+                w.Func(w.Id);
+            }
+            running = null;
+        }
+
+        internal static void Drag(Rect area)
+        {
+            Event e = Event.current;
+            if (running == null || e == null || e.type != EventType.MouseDrag || !area.Contains(e.mousePosition)) return;
+            Rect r = running.Rect;
+            Moved[running.Id] = new Rect(r.x + e.delta.x, r.y + e.delta.y, r.width, r.height);
+            e.Use();
+        }
+
         internal static void Record(string kind, string text, bool? on = null)
         {
             if (Event.current != null && Event.current.type == EventType.Repaint)
@@ -52,6 +92,7 @@ namespace UnityEngine
         public EventType type;
         public int button;
         public Vector2 mousePosition;
+        public Vector2 delta;
         public KeyCode keyCode;
         public void Use() => type = EventType.Used;
     }
@@ -119,16 +160,12 @@ namespace UnityEngine
         public static Matrix4x4 matrix;
         public static string tooltip = "";
 
-        public static Rect Window(int id, Rect rect, WindowFunction func, GUIContent content, GUIStyle style)
-        {
-            func(id);
-            return rect;
-        }
+        public static Rect Window(int id, Rect rect, WindowFunction func, GUIContent content, GUIStyle style) => IMGUIHost.Register(id, rect, func);
 
         public static void Label(Rect rect, string text, GUIStyle style) => IMGUIHost.Record("Label", text);
         public static void Box(Rect rect, string text, GUIStyle style) => IMGUIHost.Record("Box", text);
         public static void DrawTexture(Rect rect, Texture image) { }
-        public static void DragWindow(Rect rect) { }
+        public static void DragWindow(Rect rect) => IMGUIHost.Drag(rect);
     }
 
     public static class GUILayout

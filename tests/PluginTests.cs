@@ -194,6 +194,18 @@ public class PluginTests
         Assert.DoesNotContain(GameObject.All, g => g.name == "Effect Coins");
     }
 
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void HideSlotScoreTexts_HidesTheFloatingScoreNumber(bool hide)
+    {
+        Fresh.Start(Fresh.Config(Cfg($"HideSlotScoreTexts = {hide}")));
+        GameplayData.SpinsDoneInRound = 0;
+        SlotMachineScript.instance.Spin();
+        for (int i = 0; i < 8; i++) Host.Frame();
+        Assert.Equal(hide ? 0 : 1, SlotMachineScript.instance.floatingScores.Count);
+    }
+
     [Fact]
     public void LeaderboardUploads_AreBlocked_AndLogsSuppressed()
     {
@@ -201,6 +213,10 @@ public class PluginTests
         Panik.PlatformAPI.UploadedHighscores.Clear();
         Panik.PlatformAPI.Leaderboards_PlayerHighcoreSet_Try(123);
         Assert.Empty(Panik.PlatformAPI.UploadedHighscores);
+        Assert.Contains(BepInEx.Logging.ManualLogSource.History, l => l.Contains("(5 hooks active"));
+        Steamworks.Data.Leaderboard.SentScores.Clear();
+        new Steamworks.Data.Leaderboard().SubmitScoreAsync(123);
+        Assert.Empty(Steamworks.Data.Leaderboard.SentScores);
         ConsolePrompt.Lines.Clear();
         ConsolePrompt.Log("noise");
         Assert.Empty(ConsolePrompt.Lines);

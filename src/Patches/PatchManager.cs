@@ -144,6 +144,7 @@ namespace CloverPitAllInOne.Patches
                 typeof(SlotUltraFastPatches.NoMoreSpinsCoroutineFastForwardPatch),
                 typeof(SlotUltraFastPatches.SymbolReplacementFastForwardPatch),
                 typeof(SlotUltraFastPatches.SpinWinTextFastForwardPatch),
+                typeof(SlotUltraFastPatches.HideSlotScoreTextPatch),
                 typeof(SlotUltraFastPatches.HideSpinWinBannerPatch),
                 typeof(SlotUltraFastPatches.HideSpecialPatternIconPatch),
                 typeof(SlotUltraFastPatches.HideScoreSquarePatch),

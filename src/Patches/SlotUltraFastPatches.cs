@@ -155,6 +155,28 @@ internal static class SlotUltraFastPatches
         }
     }
 
+    [HarmonyPatch(typeof(SlotMachineScript), "ShowSymbolScoreText")]
+    internal static class HideSlotScoreTextPatch
+    {
+        /// <summary>
+        /// Returning false skips the floating score number over a scoring symbol while Hide Slot
+        /// Score Texts is on. If reading the config throws, the number shows as usual.
+        /// </summary>
+        private static bool Prefix()
+        {
+            try
+            {
+                return CloverPitAllInOne.Config.ModConfig.HideSlotScoreTexts == null
+                       || !CloverPitAllInOne.Config.ModConfig.HideSlotScoreTexts.Value;
+            }
+            catch (Exception ex)
+            {
+                Plugin.Log?.LogError($"[SlotUltraFast] HideSlotScoreText: {ex}");
+                return true;
+            }
+        }
+    }
+
     [HarmonyPatch(typeof(SlotMachineScript), "SpinWinSetText")]
     internal static class HideSpinWinBannerPatch
     {
