@@ -20,8 +20,7 @@ namespace BepInEx
     {
         public string GUID { get; }
         public string Name { get; }
-        public string Version { get; }
-        public BepInPlugin(string GUID, string Name, string Version) { this.GUID = GUID; this.Name = Name; this.Version = Version; }
+        public BepInPlugin(string GUID, string Name, string Version) { this.GUID = GUID; this.Name = Name; }
     }
 
     public static class Paths
@@ -127,12 +126,10 @@ namespace BepInEx.Configuration
     {
         private readonly ConfigFile _file;
         private T _value;
-        public T DefaultValue { get; }
 
         internal ConfigEntry(ConfigFile file, string section, string key, T defaultValue, ConfigDescription description)
         {
             _file = file; Section = section; Key = key; Description = description ?? new ConfigDescription("");
-            DefaultValue = defaultValue;
             _value = ClampValue(defaultValue);
         }
 
@@ -257,8 +254,6 @@ namespace BepInEx.Configuration
 
         /// <summary>True in the frame the main key goes down while every modifier is held.</summary>
         public bool IsDown() => MainKey != KeyCode.None && Input.GetKeyDown(MainKey) && Modifiers.All(Input.GetKey);
-
-        public bool IsPressed() => MainKey != KeyCode.None && Input.GetKey(MainKey) && Modifiers.All(Input.GetKey);
 
         public override string ToString() =>
             MainKey == KeyCode.None ? "Not set" : string.Join(" + ", Modifiers.Append(MainKey));

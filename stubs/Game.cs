@@ -59,14 +59,12 @@ public static class CameraController
 
     private static PositionKind _kind;
     public static bool LastInstant;
-    public static float LastLerpSpeedMultiplier;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static void SetPosition(PositionKind kind, bool instant, float lerpSpeedMultiplier)
     {
         _kind = kind;
         LastInstant = instant;
-        LastLerpSpeedMultiplier = lerpSpeedMultiplier;
     }
 
     public static PositionKind GetPositionKind() => _kind;
@@ -224,9 +222,6 @@ public class PowerupTriggerAnimController : MonoBehaviour
 
     public static bool HasAnimations() => instance != null && (instance.inLineAnimations.Count > 0 || instance.animationPlaying);
 
-    public void Enqueue(PowerupScript powerup, AnimationCapsule.AnimationKind kind = AnimationCapsule.AnimationKind.Trigger) =>
-        inLineAnimations.Add(new AnimationCapsule { powerup = powerup, animationKind = kind });
-
     /// <summary>Shows the popup of the capsule at the head of the queue, one a frame.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void Update()
@@ -268,28 +263,13 @@ public class MemoryPackDealUI : MonoBehaviour
         dealCoroutine = StartCoroutine(DealCoroutine());
     }
 
-    /// <summary>Asks the player; a yes pays the missing debt from coins and draws three cards a pack.</summary>
+    /// <summary>Asks the player and waits for the answer; the stand-in has no player to give one.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     private IEnumerator DealCoroutine()
     {
-        bool accepted = false;
         CameraController.SetPosition(CameraController.PositionKind.PackDeal, false, 1f);
-        DialogueScript.SetQuestionDialogue(false, () => accepted = true, () => accepted = false, new[] { "DIALOGUE_SKIP_DEADLINE_PROPOSAL_0" });
+        DialogueScript.SetQuestionDialogue(false, null, null, new[] { "DIALOGUE_SKIP_DEADLINE_PROPOSAL_0" });
         while (DialogueScript.IsEnabled()) yield return null;
-        if (accepted)
-        {
-            BigInteger paid = BigInteger.Min(GameplayData.CoinsGet(), GameplayData.DebtMissingGet());
-            GameplayData.CoinsAdd(-paid, false);
-            GameplayData.DepositAdd(paid);
-            for (int i = 0; i < 3 * Math.Max(1, GameplayData.RunModifier_BonusPacksThisTime_Get()); i++)
-            {
-                var id = RunModifierScript.CardGetFromPack();
-                Data.game.RunModifier_OwnedCount_Set(id, Data.game.RunModifier_OwnedCount_Get(id) + 1);
-                Data.game.RunModifier_UnlockedTimes_Set(id, Data.game.RunModifier_UnlockedTimes_Get(id) + 1);
-            }
-            GameplayData.RunModifier_AcceptedDealsCounter_Set(GameplayData.RunModifier_AcceptedDealsCounter_Get() + 1);
-            yield return null;
-        }
         CameraController.SetPosition(CameraController.PositionKind.Default, false, 1f);
         holder.SetActive(false);
         dealCoroutine = null;
@@ -301,24 +281,10 @@ public static class DialogueScript
     public delegate void AnswerCallback();
 
     private static bool _enabled;
-    private static AnswerCallback _yes, _no;
-    public static string[] LastKeys;
 
-    public static void SetQuestionDialogue(bool instant, AnswerCallback onYes, AnswerCallback onNo, string[] keys)
-    {
-        _enabled = true;
-        _yes = onYes;
-        _no = onNo;
-        LastKeys = keys;
-    }
+    public static void SetQuestionDialogue(bool instant, AnswerCallback onYes, AnswerCallback onNo, string[] keys) => _enabled = true;
 
     public static bool IsEnabled() => _enabled;
-
-    public static void Answer(bool yes)
-    {
-        _enabled = false;
-        (yes ? _yes : _no)?.Invoke();
-    }
 }
 
 /// <summary>The current run's numbers. The game reads them through static getters on the instance.</summary>
@@ -337,6 +303,9 @@ public class GameplayData
     public List<AbilityScript.Identifier> _phone_AbilitiesToPick = new List<AbilityScript.Identifier>();
     public readonly Dictionary<PowerupScript.Identifier, int> chargesMax = new Dictionary<PowerupScript.Identifier, int>();
     public readonly Dictionary<PowerupScript.Identifier, int> chargesUsed = new Dictionary<PowerupScript.Identifier, int>();
+    public readonly Dictionary<PowerupScript.Identifier, PowerupScript.Modifier> powerupModifiers = new Dictionary<PowerupScript.Identifier, PowerupScript.Modifier>();
+    public readonly Dictionary<SymbolScript.Kind, float> symbolChances = Enum.GetValues<SymbolScript.Kind>()
+        .Where(k => k <= SymbolScript.Kind.SevenLucky).ToDictionary(k => k, k => 1f);
 
     public static int SpinsDoneInRound { get; set; }
 
@@ -355,12 +324,16 @@ public class GameplayData
     public static int SpinsDoneInARun_Get() => Instance.spinsDoneInRun;
     public static float SixSixSix_ChanceGet_AsPercentage(bool considerMaximum) => Instance.sixSixSixPercent;
     public static bool NineNineNine_IsTime() => Instance.nineNineNine;
-    public static float Symbol_Chance_GetAsPercentage(SymbolScript.Kind kind, bool considerModifiers, bool considerCharms) =>
-        kind <= SymbolScript.Kind.SevenLucky ? 100f / 7f : 0f;
+    /// <summary>A kind's chance as its share of all the kinds' chances, in percent.</summary>
+    public static float Symbol_Chance_GetAsPercentage(SymbolScript.Kind kind, bool considerModifiers, bool considerCharms)
+    {
+        float total = Instance.symbolChances.Values.Sum();
+        return total > 0f && Instance.symbolChances.TryGetValue(kind, out float chance) ? chance / total * 100f : 0f;
+    }
     public static string SeedGetAsString() => Instance.seed;
     public static RunModifierScript.Identifier RunModifier_GetCurrent() => Instance.runModifier;
     public static int MaxEquippablePowerupsGet(bool considerModifiers) => Instance.maxEquippable;
-    public static PowerupScript.Modifier Powerup_Modifier_Get(PowerupScript.Identifier id) => PowerupScript.Modifier.None;
+    public static PowerupScript.Modifier Powerup_Modifier_Get(PowerupScript.Identifier id) => Instance.powerupModifiers.TryGetValue(id, out var m) ? m : PowerupScript.Modifier.None;
     public static int Powerup_ButtonChargesMax_Get(PowerupScript.Identifier id) => Instance.chargesMax.TryGetValue(id, out int n) ? n : 0;
     public static int Powerup_ButtonChargesUsed_Get(PowerupScript.Identifier id) => Instance.chargesUsed.TryGetValue(id, out int n) ? n : 0;
     public static BigInteger SpinCostMax_Get() => Instance.spinCost;
