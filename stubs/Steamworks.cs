@@ -18,10 +18,6 @@ namespace Steamworks.Data
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public Task<bool> ReplaceScore(int score)
-        {
-            SentScores.Add(score);
-            return Task.FromResult(true);
-        }
+        public Task<bool> ReplaceScore(int score) => SubmitScoreAsync(score);
     }
 }
