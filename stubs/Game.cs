@@ -157,6 +157,9 @@ public class SlotMachineScript : MonoBehaviour
         AllArroundSparksSet(1);
         ScoreSquareEnableSet(0, win > 0);
         if (win > 0) { ShowSymbolScoreText(win); SpinWinSetText(win.ToStringSmart()); ShowSpecialPatternImage(); Spawn.FromPool("Effect Coins", transform.position); }
+        if (win > 0 && PowerupTriggerAnimController.instance != null)
+            foreach (var charm in PowerupScript.list_EquippedNormal.Concat(PowerupScript.list_EquippedSkeleton))
+                PowerupTriggerAnimController.instance.inLineAnimations.Add(new PowerupTriggerAnimController.AnimationCapsule { powerup = charm });
         spinsFinished++;
         state = State.Idle;
         if (GameplayData.SpinsLeftGet() <= 0) { autoSpinning = false; StartCoroutine(NoMoreSpinsCoroutine()); }
@@ -210,7 +213,7 @@ public class PowerupTriggerAnimController : MonoBehaviour
     }
 
     public static PowerupTriggerAnimController instance;
-    private List<AnimationCapsule> inLineAnimations = new List<AnimationCapsule>();
+    internal List<AnimationCapsule> inLineAnimations = new List<AnimationCapsule>();
     private List<AnimationCapsule> animationsPool = new List<AnimationCapsule>();
     private bool animationPlaying;
     public int popupsShown;
@@ -263,7 +266,7 @@ public class MemoryPackDealUI : MonoBehaviour
         dealCoroutine = StartCoroutine(DealCoroutine());
     }
 
-    /// <summary>Asks the player and waits for the answer; the stand-in has no player to give one.</summary>
+    /// <summary>Asks the player and waits for the answer.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     private IEnumerator DealCoroutine()
     {
@@ -281,10 +284,23 @@ public static class DialogueScript
     public delegate void AnswerCallback();
 
     private static bool _enabled;
+    private static AnswerCallback _yes, _no;
 
-    public static void SetQuestionDialogue(bool instant, AnswerCallback onYes, AnswerCallback onNo, string[] keys) => _enabled = true;
+    public static void SetQuestionDialogue(bool instant, AnswerCallback onYes, AnswerCallback onNo, string[] keys)
+    {
+        _enabled = true;
+        _yes = onYes;
+        _no = onNo;
+    }
 
     public static bool IsEnabled() => _enabled;
+
+    /// <summary>The player's answer: closes the dialogue and runs the matching callback.</summary>
+    public static void Answer(bool yes)
+    {
+        _enabled = false;
+        (yes ? _yes : _no)?.Invoke();
+    }
 }
 
 /// <summary>The current run's numbers. The game reads them through static getters on the instance.</summary>

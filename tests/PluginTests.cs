@@ -207,6 +207,20 @@ public class PluginTests
     }
 
     [Fact]
+    public void SkipCharmTriggerPopups_DrainsAWinningSpinsTriggersWithoutPopups()
+    {
+        Fresh.Start(Fresh.Config(Cfg("SkipCharmTriggerPopups = true")));
+        PowerupScript.list_EquippedNormal.AddRange(PowerupScript.all.Take(2));
+        PowerupScript.AceOfSpadesActivations.Clear();
+        GameplayData.SpinsDoneInRound = 0;
+        SlotMachineScript.instance.Spin();
+        for (int i = 0; i < 8; i++) Host.Frame();
+        Assert.Equal(2, PowerupScript.AceOfSpadesActivations.Count);
+        Assert.Equal(0, PowerupTriggerAnimController.instance.popupsShown);
+        Assert.False(PowerupTriggerAnimController.HasAnimations());
+    }
+
+    [Fact]
     public void LeaderboardUploads_AreBlocked_AndLogsSuppressed()
     {
         Fresh.Start(Fresh.Config(Cfg("SuppressUnnecessaryLogs = true")));
