@@ -156,10 +156,12 @@ public class SlotMachineScript : MonoBehaviour
         JackpotGalaxySetLevel((int)(win % 8));
         AllArroundSparksSet(1);
         ScoreSquareEnableSet(0, win > 0);
-        if (win > 0) { ShowSymbolScoreText(win); SpinWinSetText(win.ToStringSmart()); ShowSpecialPatternImage(); Spawn.FromPool("Effect Coins", transform.position); }
-        if (win > 0 && PowerupTriggerAnimController.instance != null)
+        if (win > 0)
+        {
+            ShowSymbolScoreText(win); SpinWinSetText(win.ToStringSmart()); ShowSpecialPatternImage(); Spawn.FromPool("Effect Coins", transform.position);
             foreach (var charm in PowerupScript.list_EquippedNormal.Concat(PowerupScript.list_EquippedSkeleton))
-                PowerupTriggerAnimController.instance.inLineAnimations.Add(new PowerupTriggerAnimController.AnimationCapsule { powerup = charm });
+                PowerupTriggerAnimController.instance?.inLineAnimations.Add(new PowerupTriggerAnimController.AnimationCapsule { powerup = charm });
+        }
         spinsFinished++;
         state = State.Idle;
         if (GameplayData.SpinsLeftGet() <= 0) { autoSpinning = false; StartCoroutine(NoMoreSpinsCoroutine()); }
