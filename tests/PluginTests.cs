@@ -125,6 +125,7 @@ public class PluginTests
         Assert.NotEqual("2.5e+6", big);
         Assert.Contains("M", big);
         Assert.Equal("999", new BigInteger(999).ToStringSmart());
+        Assert.Equal("1B", 999999999d.ToStringSmart());
     }
 
     [Fact]

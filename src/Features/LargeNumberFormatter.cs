@@ -78,6 +78,8 @@ namespace CloverPitAllInOne.Features
             // For example, 1234567 with step 3 has floor(log10) 6, giving tier 2 and mantissa
             // 1.234567, printed "1.23M".
             int tier = (int)Math.Floor(Math.Log10(abs)) / step;
+            // A mantissa that rounds up to a whole unit, e.g. 999999 as "1000K", takes the next unit.
+            if (Math.Round(abs / Math.Pow(10, tier * step), 2, MidpointRounding.AwayFromZero) >= Math.Pow(10, step)) tier++;
             if (tier <= 0) return false;
             if (tier >= suffixes.Length)
             {
