@@ -544,13 +544,13 @@ namespace CloverPitAllInOne.UI
                 float fullW = Mathf.Clamp(logicalW * 0.88f, Mathf.Min(640f, logicalW - 20f), logicalW - 24f);
                 float fullH = Mathf.Clamp(logicalH * 0.88f, Mathf.Min(460f, logicalH - 20f), logicalH - 24f);
                 Rect fullRect = new Rect((logicalW - fullW) * 0.5f, (logicalH - fullH) * 0.5f, fullW, fullH);
-                GUI.Window(472911, fullRect, DrawWindowContents, GUIContent.none, _windowStyle);
+                GUI.Window(Plugin.UiWindowId, fullRect, DrawWindowContents, GUIContent.none, _windowStyle);
             }
             else
             {
                 // Both branches use the same window id, so IMGUI treats them as one window. In
                 // compact mode the returned rect carries any move made by GUI.DragWindow.
-                _windowRect = GUI.Window(472911, _windowRect, DrawWindowContents, GUIContent.none, _windowStyle);
+                _windowRect = GUI.Window(Plugin.UiWindowId, _windowRect, DrawWindowContents, GUIContent.none, _windowStyle);
             }
 
             // Catches mouse-ups not consumed earlier, such as the end of a title-bar drag. It ends
@@ -743,8 +743,8 @@ namespace CloverPitAllInOne.UI
         {
             GUILayout.BeginHorizontal(GUILayout.Height(36f));
             GUILayout.BeginVertical();
-            GUILayout.Label("CloverPit QoL v2.0.0", _titleStyle);
-            GUILayout.Label($"{Localization.F("win.edition_badge", "QoL")}  —  {Localization.T("win.subtitle")}", _subtitleStyle);
+            GUILayout.Label($"{Plugin.PluginName} v{Plugin.PluginVersion}", _titleStyle);
+            GUILayout.Label($"{Localization.F("win.edition_badge", Plugin.PackageEdition)}  —  {Localization.T("win.subtitle")}", _subtitleStyle);
             GUILayout.EndVertical();
             GUILayout.FlexibleSpace();
             // Switching back to compact re-clamps the saved rect at once, since it was not clamped
