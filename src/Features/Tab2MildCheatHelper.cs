@@ -377,7 +377,7 @@ namespace CloverPitAllInOne.Features
         /// econ, mult or sym; the second holds a "category/type" label; the third holds a one-line
         /// summary. Text is Japanese or English per Localization.IsJapanese.
         /// </summary>
-        public static (string ColorHex, string TypeStr, string BriefDesc) GetAbilityShortMeta(AbilityScript.Identifier id, AbilityScript.Category category)
+        public static (string EffectTag, string TypeStr, string BriefDesc) GetAbilityShortMeta(AbilityScript.Identifier id, AbilityScript.Category category)
         {
             bool isJp = Localization.IsJapanese;
 

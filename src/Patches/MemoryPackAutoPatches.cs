@@ -167,9 +167,9 @@ internal static class MemoryPackAutoPatches
                     // unlocked only when none is found.
                     for (int k = 0; k < cardCount; k++)
                     {
-                        RunModifierScript.Identifier identifier2 = (RunModifierScript.Identifier)k;
-                        if (identifier2 != default(RunModifierScript.Identifier)
-                            && Data.game.RunModifier_UnlockedTimes_Get(identifier2) <= 0)
+                        RunModifierScript.Identifier identifier = (RunModifierScript.Identifier)k;
+                        if (identifier != default(RunModifierScript.Identifier)
+                            && Data.game.RunModifier_UnlockedTimes_Get(identifier) <= 0)
                         {
                             allCardsUnlocked = false;
                             break;

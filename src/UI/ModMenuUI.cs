@@ -1038,9 +1038,9 @@ namespace CloverPitAllInOne.UI
                 GUILayout.Space(3f);
                 GUILayout.BeginHorizontal();
                 // A shortcut with no main key is shown as the unset text.
-                string path1 = ModConfig.SpeedToggleKey.Value.MainKey == KeyCode.None ? Localization.T("common.unset") : ModConfig.SpeedToggleKey.Value.ToString();
-                string value1 = ModConfig.SpeedToggleSavedMultiplier.Value.ToString("0.0", CultureInfo.InvariantCulture);
-                GUILayout.Label(Localization.F("t1.slot.hotkey", path1, value1), _labelStyle, GUILayout.ExpandWidth(true));
+                string speedKeyLabel = ModConfig.SpeedToggleKey.Value.MainKey == KeyCode.None ? Localization.T("common.unset") : ModConfig.SpeedToggleKey.Value.ToString();
+                string savedMultiplier = ModConfig.SpeedToggleSavedMultiplier.Value.ToString("0.0", CultureInfo.InvariantCulture);
+                GUILayout.Label(Localization.F("t1.slot.hotkey", speedKeyLabel, savedMultiplier), _labelStyle, GUILayout.ExpandWidth(true));
                 if (GUILayout.Button(Localization.C("t1.slot.toggle_now", "t1.slot.toggle_tip"), _buttonStyle, GUILayout.Width(96f), GUILayout.Height(24f)))
                     Tab1RuntimeController.ToggleSpeedBoostByHotkey();
                 GUILayout.Space(4f);
@@ -1150,8 +1150,8 @@ namespace CloverPitAllInOne.UI
                 GUILayout.BeginHorizontal();
                 // A shortcut with no main key is shown as the unset text, the same as for the
                 // speed hotkey.
-                string pathBulk = ModConfig.DebtBulkRepayKey.Value.MainKey == KeyCode.None ? Localization.T("common.unset") : ModConfig.DebtBulkRepayKey.Value.ToString();
-                GUILayout.Label(Localization.F("t1.repay.hotkey", pathBulk), _labelStyle, GUILayout.ExpandWidth(true));
+                string bulkRepayKeyLabel = ModConfig.DebtBulkRepayKey.Value.MainKey == KeyCode.None ? Localization.T("common.unset") : ModConfig.DebtBulkRepayKey.Value.ToString();
+                GUILayout.Label(Localization.F("t1.repay.hotkey", bulkRepayKeyLabel), _labelStyle, GUILayout.ExpandWidth(true));
                 if (GUILayout.Button(_rebindTarget == RebindTarget.DebtBulkRepay ? Localization.T("btn.wait_key_del") : Localization.T("btn.change_key"), _buttonStyle, GUILayout.Width(145f), GUILayout.Height(24f)))
                     _rebindTarget = _rebindTarget == RebindTarget.DebtBulkRepay ? RebindTarget.None : RebindTarget.DebtBulkRepay;
                 GUILayout.EndHorizontal();
@@ -1225,22 +1225,22 @@ namespace CloverPitAllInOne.UI
                 if (GUILayout.Button(Localization.C("t1.autopick.p_666", "t1.autopick.p_666_tip"), _buttonStyle, GUILayout.Height(25f), GUILayout.ExpandWidth(true)))
                 {
                     AutoCharmPickerHelper.ApplyPreset("666", AutoCharmPickerHelper.Preset666);
-                    string s1 = Localization.F("t1.autopick.preset_applied", Localization.T("t1.autopick.p_666"), AutoCharmPickerHelper.Preset666.Length);
-                    SetStatus(s1, 3.5f); Tab1RuntimeController.ShowToast(s1, 2.6f);
+                    string status = Localization.F("t1.autopick.preset_applied", Localization.T("t1.autopick.p_666"), AutoCharmPickerHelper.Preset666.Length);
+                    SetStatus(status, 3.5f); Tab1RuntimeController.ShowToast(status, 2.6f);
                 }
                 GUILayout.Space(4f);
                 if (GUILayout.Button(Localization.C("t1.autopick.p_interest", "t1.autopick.p_interest_tip"), _buttonStyle, GUILayout.Height(25f), GUILayout.ExpandWidth(true)))
                 {
                     AutoCharmPickerHelper.ApplyPreset("Interest", AutoCharmPickerHelper.PresetInterest);
-                    string s2 = Localization.F("t1.autopick.preset_applied", Localization.T("t1.autopick.p_interest"), AutoCharmPickerHelper.PresetInterest.Length);
-                    SetStatus(s2, 3.5f); Tab1RuntimeController.ShowToast(s2, 2.6f);
+                    string status = Localization.F("t1.autopick.preset_applied", Localization.T("t1.autopick.p_interest"), AutoCharmPickerHelper.PresetInterest.Length);
+                    SetStatus(status, 3.5f); Tab1RuntimeController.ShowToast(status, 2.6f);
                 }
                 GUILayout.Space(4f);
                 if (GUILayout.Button(Localization.C("t1.autopick.p_ticket", "t1.autopick.p_ticket_tip"), _buttonStyle, GUILayout.Height(25f), GUILayout.ExpandWidth(true)))
                 {
                     AutoCharmPickerHelper.ApplyPreset("Ticket", AutoCharmPickerHelper.PresetTicket);
-                    string s3 = Localization.F("t1.autopick.preset_applied", Localization.T("t1.autopick.p_ticket"), AutoCharmPickerHelper.PresetTicket.Length);
-                    SetStatus(s3, 3.5f); Tab1RuntimeController.ShowToast(s3, 2.6f);
+                    string status = Localization.F("t1.autopick.preset_applied", Localization.T("t1.autopick.p_ticket"), AutoCharmPickerHelper.PresetTicket.Length);
+                    SetStatus(status, 3.5f); Tab1RuntimeController.ShowToast(status, 2.6f);
                 }
                 GUILayout.Space(4f);
                 if (GUILayout.Button(Localization.T("btn.clear"), _dangerButtonStyle, GUILayout.Width(64f), GUILayout.Height(25f)))
@@ -1549,22 +1549,22 @@ namespace CloverPitAllInOne.UI
                         if (_phoneCategoryFilter == 2 && cat != AbilityScript.Category.LUCKY)  continue;
                         if (_phoneCategoryFilter == 3 && cat != AbilityScript.Category.GREED)  continue;
                         AbilityScript.Identifier id = ability.IdentifierGet();
-                        ValueTuple<string, string, string> meta = Tab2MildCheatHelper.GetAbilityShortMeta(id, cat);
-                        if (_phoneEffectFilter == 1 && meta.Item1 != "sym")  continue;
-                        if (_phoneEffectFilter == 2 && meta.Item1 != "mult") continue;
-                        if (_phoneEffectFilter == 3 && meta.Item1 != "econ") continue;
-                        if (_phoneEffectFilter == 4 && meta.Item1 != "util") continue;
+                        var meta = Tab2MildCheatHelper.GetAbilityShortMeta(id, cat);
+                        if (_phoneEffectFilter == 1 && meta.EffectTag != "sym")  continue;
+                        if (_phoneEffectFilter == 2 && meta.EffectTag != "mult") continue;
+                        if (_phoneEffectFilter == 3 && meta.EffectTag != "econ") continue;
+                        if (_phoneEffectFilter == 4 && meta.EffectTag != "util") continue;
 
                         // The search ignores case. An ability is kept if the query appears in
                         // either meta label, its display name, its full description or its
                         // identifier text.
                         if (!string.IsNullOrEmpty(query))
                         {
-                            string nm   = Tab2MildCheatHelper.GetAbilityDisplayName(id);
+                            string displayName = Tab2MildCheatHelper.GetAbilityDisplayName(id);
                             string desc = Tab2MildCheatHelper.GetAbilityFullDescription(id);
-                            if (meta.Item2.IndexOf(query, StringComparison.OrdinalIgnoreCase) < 0 &&
-                                meta.Item3.IndexOf(query, StringComparison.OrdinalIgnoreCase) < 0 &&
-                                nm.IndexOf(query, StringComparison.OrdinalIgnoreCase)         < 0 &&
+                            if (meta.TypeStr.IndexOf(query, StringComparison.OrdinalIgnoreCase) < 0 &&
+                                meta.BriefDesc.IndexOf(query, StringComparison.OrdinalIgnoreCase) < 0 &&
+                                displayName.IndexOf(query, StringComparison.OrdinalIgnoreCase) < 0 &&
                                 desc.IndexOf(query, StringComparison.OrdinalIgnoreCase)       < 0 &&
                                 id.ToString().IndexOf(query, StringComparison.OrdinalIgnoreCase) < 0) continue;
                         }
@@ -1574,7 +1574,7 @@ namespace CloverPitAllInOne.UI
                         // changes the previewed ability.
                         bool autoApply = ModConfig.EnablePhoneOverridePatch != null && ModConfig.EnablePhoneOverridePatch.Value;
                         bool selected  = autoApply ? Tab2MildCheatHelper.ReservedPhoneSlots[_selectedPhoneSlot] == id : _previewPhoneAbility == id;
-                        if (GUILayout.Button($"[{meta.Item2}] {meta.Item3}", selected ? _selectedOptionStyle : _buttonStyle, GUILayout.Height(23f)))
+                        if (GUILayout.Button($"[{meta.TypeStr}] {meta.BriefDesc}", selected ? _selectedOptionStyle : _buttonStyle, GUILayout.Height(23f)))
                         {
                             _previewPhoneAbility = id;
                             if (autoApply) { string applyStatus = Tab2MildCheatHelper.ApplyPhoneAbilitySlot(_selectedPhoneSlot, id); SetStatus(applyStatus); Tab1RuntimeController.ShowToast(applyStatus, 2.2f); }
@@ -1599,9 +1599,9 @@ namespace CloverPitAllInOne.UI
                         AbilityScript ability = AbilityScript.AbilityGet(detailId);
                         string catJp = ability != null ? Tab2MildCheatHelper.GetAbilityCategoryJp(ability.CategoryGet()) : "-";
                         string rarity = ability != null ? ability.RarityGet().ToString() : "-";
-                        string dn   = Tab2MildCheatHelper.GetAbilityDisplayName(detailId);
+                        string displayName = Tab2MildCheatHelper.GetAbilityDisplayName(detailId);
                         string desc = Tab2MildCheatHelper.GetAbilityFullDescription(detailId);
-                        GUILayout.Label($"[{catJp} / {rarity}] {dn}  ({detailId})", _labelStyle);
+                        GUILayout.Label($"[{catJp} / {rarity}] {displayName}  ({detailId})", _labelStyle);
                         GUILayout.Space(2f);
                         GUILayout.Label(desc, _mutedLabelStyle);
                     }
