@@ -35,7 +35,7 @@ namespace CloverPitAllInOne
         private static Harmony _harmony;
         private static GameObject _hostObject;
 
-        internal static new BepInEx.Logging.ManualLogSource Log { get; private set; }
+        internal static BepInEx.Logging.ManualLogSource Log { get; private set; }
         public static bool IsAutoDisabledByAllInOne { get; private set; }
 
         private void Awake()

@@ -213,7 +213,7 @@ namespace CloverPitAllInOne.Features
             int leftover = isRed ? Mathf.Max(0, maxCharges - used) : 0;
 
             sb.AppendLine(pad + "{");
-            if (drawerIndex >= 0) AppendKv(sb, indent + 1, "drawerSlot", (long)drawerIndex, true);
+            if (drawerIndex >= 0) AppendKv(sb, indent + 1, "drawerSlot", drawerIndex, true);
             AppendKv(sb, indent + 1, "id", id.ToString(), true);
             AppendKv(sb, indent + 1, "name", name, true);
             AppendKv(sb, indent + 1, "modifier", modifier.ToString(), true);
@@ -222,8 +222,8 @@ namespace CloverPitAllInOne.Features
             AppendKv(sb, indent + 1, "isRedButtonCharm", isRed, isRed);
             if (isRed)
             {
-                AppendKv(sb, indent + 1, "batteryLeft", (long)leftover, true);
-                AppendKv(sb, indent + 1, "batteryMax", (long)maxCharges, true);
+                AppendKv(sb, indent + 1, "batteryLeft", leftover, true);
+                AppendKv(sb, indent + 1, "batteryMax", maxCharges, true);
                 // True only while no charge has been used (a used count of 0 or less); it ends the
                 // object, so it has no comma.
                 AppendKv(sb, indent + 1, "batteryReady", used <= 0, false);

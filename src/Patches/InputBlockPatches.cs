@@ -9,7 +9,6 @@
 using System;
 using HarmonyLib;
 using Panik;
-using CloverPitAllInOne;
 using CloverPitAllInOne.UI;
 using CloverPitAllInOne.Features;
 

@@ -10,7 +10,6 @@ using System;
 using System.Collections;
 using System.Reflection;
 using System.Threading.Tasks;
-using CloverPitAllInOne;
 using HarmonyLib;
 using Panik;
 using UnityEngine;

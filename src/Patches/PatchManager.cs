@@ -8,7 +8,6 @@
  */
 using System;
 using System.Collections.Generic;
-using CloverPitAllInOne;
 using CloverPitAllInOne.Features;
 using HarmonyLib;
 
